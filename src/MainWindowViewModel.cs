@@ -69,8 +69,8 @@ namespace ZalraTix
 			_view = view;
 			// There is no working folder until the user confirms one. InstallUtility replaces both
 			// the file system and the log.
-			_fileSystem = new VeldaliaFileSystem(workingFolder:null);
-			_log = new RegistrationLog(_fileSystem,isAppendMode:false);
+			_fileSystem = new VeldaliaFileSystem(appLogFolder:null);
+			_log = new RegistrationLog(_fileSystem,deleteOldLogFile:true);
 			_applicationFiles = new ApplicationFiles();
 
 			InstallCommand = new RelayCommand(
@@ -234,7 +234,7 @@ namespace ZalraTix
 
 				// From here on, errors are logged under the chosen folder.
 				_fileSystem = new VeldaliaFileSystem(ApplicationFolder);
-				_log = new RegistrationLog(_fileSystem,isAppendMode:false);
+				_log = new RegistrationLog(_fileSystem,deleteOldLogFile:true);
 
 				var settingsFolder = _applicationFiles.InstallTo(ApplicationFolder);
 				
