@@ -14,83 +14,80 @@
 --   FinancialTransaction (ProviderId, TransactionDateTime)
 --
 -- A billing provider rule (BPR) is incorrect when its BillingProviderId names no provider, and
--- incomplete when a 'Provider' rule names no billing provider at all.
+-- incomplete when a 'Provider' rule names no billing provider at all. The temporary tables hold
+-- the sets that several results share; they last only as long as the script.
 
 SET NOCOUNT ON;
 
-SELECT r.ProviderId AS ProviderHavingPracticeProviderRule
-FROM ProviderBillingRule r
-WHERE r.RuleType = 'Practice'
-ORDER BY r.ProviderId;
+SELECT DISTINCT t.ProviderId INTO #ProvidersWithBilling
+FROM FinancialTransaction t
+WHERE t.TransactionDateTime >= @LastRunDateTime;
 
-SELECT p.ProviderId AS ProvidersHavingNoBPR
+SELECT p.ProviderId INTO #ProvidersWithNoBPR
 FROM Provider p
-WHERE NOT EXISTS (SELECT 1 FROM ProviderBillingRule r WHERE r.ProviderId = p.ProviderId)
-ORDER BY p.ProviderId;
+WHERE NOT EXISTS (SELECT 1 FROM ProviderBillingRule r WHERE r.ProviderId = p.ProviderId);
 
-SELECT r.ProviderId AS ProviderHavingIncorrectBPR
+SELECT r.ProviderId INTO #ProvidersWithIncorrectBPR
 FROM ProviderBillingRule r
 WHERE r.RuleType = 'Provider'
 	AND ISNULL(r.BillingProviderId, '') <> ''
-	AND NOT EXISTS (SELECT 1 FROM Provider b WHERE b.ProviderId = r.BillingProviderId)
-ORDER BY r.ProviderId;
+	AND NOT EXISTS (SELECT 1 FROM Provider b WHERE b.ProviderId = r.BillingProviderId);
 
-SELECT p.ProviderId AS HygienistWithIncompleteBPR
+SELECT p.ProviderId, p.ProviderType INTO #ProvidersWithIncompleteBPR
 FROM Provider p
 	JOIN ProviderBillingRule r ON r.ProviderId = p.ProviderId
-WHERE p.ProviderType = 'Hygienist'
-	AND r.RuleType = 'Provider'
-	AND ISNULL(r.BillingProviderId, '') = ''
-ORDER BY p.ProviderId;
-
-SELECT p.ProviderId AS HygienistWithIncompleteBPRIncludeProviderWithBilling
-FROM Provider p
-	JOIN ProviderBillingRule r ON r.ProviderId = p.ProviderId
-WHERE p.ProviderType = 'Hygienist'
-	AND r.RuleType = 'Provider'
-	AND ISNULL(r.BillingProviderId, '') = ''
-	AND EXISTS (SELECT 1 FROM FinancialTransaction t
-		WHERE t.ProviderId = p.ProviderId AND t.TransactionDateTime >= @LastRunDateTime)
-ORDER BY p.ProviderId;
-
-SELECT p.ProviderId AS AssociateWithIncompleteBPR
-FROM Provider p
-	JOIN ProviderBillingRule r ON r.ProviderId = p.ProviderId
-WHERE p.ProviderType = 'Associate'
-	AND r.RuleType = 'Provider'
-	AND ISNULL(r.BillingProviderId, '') = ''
-ORDER BY p.ProviderId;
-
-SELECT p.ProviderId AS AssociateWithIncompleteBPRIncludeProviderWithBilling
-FROM Provider p
-	JOIN ProviderBillingRule r ON r.ProviderId = p.ProviderId
-WHERE p.ProviderType = 'Associate'
-	AND r.RuleType = 'Provider'
-	AND ISNULL(r.BillingProviderId, '') = ''
-	AND EXISTS (SELECT 1 FROM FinancialTransaction t
-		WHERE t.ProviderId = p.ProviderId AND t.TransactionDateTime >= @LastRunDateTime)
-ORDER BY p.ProviderId;
-
-SELECT p.ProviderId AS ProvidersHavingNoBPRWithBilling
-FROM Provider p
-WHERE NOT EXISTS (SELECT 1 FROM ProviderBillingRule r WHERE r.ProviderId = p.ProviderId)
-	AND EXISTS (SELECT 1 FROM FinancialTransaction t
-		WHERE t.ProviderId = p.ProviderId AND t.TransactionDateTime >= @LastRunDateTime)
-ORDER BY p.ProviderId;
-
-SELECT r.ProviderId AS ProviderWithUsualDentistRule
-FROM ProviderBillingRule r
-WHERE r.RuleType = 'UsualDentist'
-ORDER BY r.ProviderId;
-
-SELECT r.ProviderId AS ProvidersHavingIncorrectBPRWithBilling
-FROM ProviderBillingRule r
 WHERE r.RuleType = 'Provider'
-	AND ISNULL(r.BillingProviderId, '') <> ''
-	AND NOT EXISTS (SELECT 1 FROM Provider b WHERE b.ProviderId = r.BillingProviderId)
-	AND EXISTS (SELECT 1 FROM FinancialTransaction t
-		WHERE t.ProviderId = r.ProviderId AND t.TransactionDateTime >= @LastRunDateTime)
-ORDER BY r.ProviderId;
+	AND ISNULL(r.BillingProviderId, '') = '';
+
+SELECT ProviderId AS ProviderHavingPracticeProviderRule
+FROM ProviderBillingRule
+WHERE RuleType = 'Practice'
+ORDER BY ProviderId;
+
+SELECT ProviderId AS ProvidersHavingNoBPR
+FROM #ProvidersWithNoBPR
+ORDER BY ProviderId;
+
+SELECT ProviderId AS ProviderHavingIncorrectBPR
+FROM #ProvidersWithIncorrectBPR
+ORDER BY ProviderId;
+
+SELECT ProviderId AS HygienistWithIncompleteBPR
+FROM #ProvidersWithIncompleteBPR
+WHERE ProviderType = 'Hygienist'
+ORDER BY ProviderId;
+
+SELECT ProviderId AS HygienistWithIncompleteBPRIncludeProviderWithBilling
+FROM #ProvidersWithIncompleteBPR
+WHERE ProviderType = 'Hygienist'
+	AND ProviderId IN (SELECT ProviderId FROM #ProvidersWithBilling)
+ORDER BY ProviderId;
+
+SELECT ProviderId AS AssociateWithIncompleteBPR
+FROM #ProvidersWithIncompleteBPR
+WHERE ProviderType = 'Associate'
+ORDER BY ProviderId;
+
+SELECT ProviderId AS AssociateWithIncompleteBPRIncludeProviderWithBilling
+FROM #ProvidersWithIncompleteBPR
+WHERE ProviderType = 'Associate'
+	AND ProviderId IN (SELECT ProviderId FROM #ProvidersWithBilling)
+ORDER BY ProviderId;
+
+SELECT ProviderId AS ProvidersHavingNoBPRWithBilling
+FROM #ProvidersWithNoBPR
+WHERE ProviderId IN (SELECT ProviderId FROM #ProvidersWithBilling)
+ORDER BY ProviderId;
+
+SELECT ProviderId AS ProviderWithUsualDentistRule
+FROM ProviderBillingRule
+WHERE RuleType = 'UsualDentist'
+ORDER BY ProviderId;
+
+SELECT ProviderId AS ProvidersHavingIncorrectBPRWithBilling
+FROM #ProvidersWithIncorrectBPR
+WHERE ProviderId IN (SELECT ProviderId FROM #ProvidersWithBilling)
+ORDER BY ProviderId;
 
 SELECT CONVERT(varchar(19), MAX(t.TransactionDateTime), 120) AS MostRecentFinancialTransaction
 FROM FinancialTransaction t;
