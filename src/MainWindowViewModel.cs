@@ -248,7 +248,7 @@ namespace ZalraTix
 					environSettings.SiteId = Guid.NewGuid().ToString();
 				// The timestamp is local time in year-first, 24-hour format. An empty
 				// LastRunDateTime means no monitoring run has happened yet.
-				environSettings.UtilityInstallDateTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss");
+				environSettings.UtilityInstallDateTime = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
 				environSettings.LastRunDateTime = "";
 
 				string installedAppFilePath = Path.Combine(settingsFolder, ApplicationFiles.AppFullName);

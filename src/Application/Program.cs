@@ -8,6 +8,7 @@ using ZalraTix.Scripts;
 using ZalraTix.Telemetry;
 using ZalraTix.Telemetry.Interface;
 using System;
+using System.Globalization;
 using System.Threading;
 
 namespace ZalraTix.Application
@@ -53,7 +54,7 @@ namespace ZalraTix.Application
                     if (string.IsNullOrWhiteSpace(lastRunDateTime))
                     {
                         var previousDay = DateTime.Now.AddDays(-7);
-                        lastRunDateTime = previousDay.ToString("yyyy/MM/dd 00:00:00");
+                        lastRunDateTime = previousDay.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture);
                         settings.LastRunDateTime = lastRunDateTime;
                     }
 
@@ -64,7 +65,7 @@ namespace ZalraTix.Application
                     var currentDateTime = DateTime.Now;
                     // Captured before collection so the next run's window starts where this one
                     // began.
-                    var currentRunDateTime = currentDateTime.ToString("yyyy/MM/dd HH:mm:ss");
+                    var currentRunDateTime = currentDateTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
 
                     var productInstall = new VeldaliaProduct
                     {

@@ -51,7 +51,7 @@ namespace ZalraTix.Scripts
 			using (var connection = new SqlConnection(Setup.VeldaliaSqlConnectionString))
 			using (var command = new SqlCommand(ReadScript(script), connection))
 			{
-				var lastRun = DateTime.ParseExact(LastRunDateTime, "yyyy/MM/dd HH:mm:ss", CultureInfo.CurrentCulture);
+				var lastRun = DateTime.ParseExact(LastRunDateTime, "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
 				command.Parameters.AddWithValue("@LastRunDateTime", lastRun);
 				connection.Open();
 				using (var reader = command.ExecuteReader())

@@ -113,18 +113,28 @@ namespace ZalraTix.Tests
 			Assert.Equal(Environment.CommandLine, (string) siteEvent["AppCommandLine"]);
 
 			Assert.Equal("2024/03/03 00:00:00", VELDALIAScript.LastRunDateTime);
-			var stored = DateTime.ParseExact(ReadEnviron("LASTRUNDATETIME"), "yyyy/MM/dd HH:mm:ss", CultureInfo.CurrentCulture);
+			var stored = DateTime.ParseExact(ReadEnviron("LASTRUNDATETIME"), "yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
 			Assert.True(stored >= started, "LASTRUNDATETIME was not updated");
 		}
 
 		[Fact]
-		public void FirstRunStartsTheWindowSevenDaysBackAtMidnight()
+		public void FirstRunStartsTheWindowSevenDaysBackAtMidnightInTheDocumentedFormat()
 		{
 			File.WriteAllText("environ.ini", "[VELDALIA]\nSQLSERVER=np:none\n");
+			// A culture whose date separator is not a slash must not change the stored times.
+			var culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				Run("-S", "np:none");
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 
-			Run("-S", "np:none");
-
-			Assert.Equal(DateTime.Now.AddDays(-7).ToString("yyyy/MM/dd 00:00:00"), VELDALIAScript.LastRunDateTime);
+			Assert.Equal(DateTime.Now.AddDays(-7).ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture), VELDALIAScript.LastRunDateTime);
+			Assert.Matches(@"^\d{4}/\d{2}/\d{2} \d{2}:\d{2}:\d{2}$", ReadEnviron("LASTRUNDATETIME"));
 		}
 
 		[Fact]
