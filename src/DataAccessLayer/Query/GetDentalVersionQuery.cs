@@ -15,7 +15,8 @@ namespace ZalraTix.DataAccessLayer.Query
 				throw new Exception("Attempting to create query but no Veldalia context was supplied");
 			}
 
-			var query = dbContext.DentalVersions.OrderByDescending(v => new {v.MajorVersion, v.MinorVersion, v.ServiceRelease, v.BuildVersion});
+			var query = dbContext.DentalVersions.OrderByDescending(v => v.MajorVersion).ThenByDescending(v => v.MinorVersion)
+				.ThenByDescending(v => v.ServiceRelease).ThenByDescending(v => v.BuildVersion);
 
 			return query;
 		}
