@@ -36,8 +36,8 @@ namespace ZalraTix.DataStructure
 
 			// Older values are drained and dropped, leaving the last one dequeued, so a burst of
 			// sets yields one result.
-			while (_queue.Count > 0)
-				_queue.TryDequeue(out value);
+			while (_queue.TryDequeue(out var newer))
+				value = newer;
 
 			return value;
 		}
