@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.IO;
-using System.Windows;
 using ZalraTix.Scheduler;
 
 namespace ZalraTix.Application
@@ -13,8 +12,6 @@ namespace ZalraTix.Application
         /// </summary>
         public static void Start(string path, string arguments, ScheduledTaskLoginCredentials credentials = null)
         {
-            MessageBox.Show("Start: '" + path + "'");
-
             var workingDirectory = Path.GetDirectoryName(path);
 
             var startInfo = new ProcessStartInfo();
@@ -32,11 +29,11 @@ namespace ZalraTix.Application
                 startInfo.Password = credentials.PasswordBox.SecurePassword;
             }
 
-            var process = new Process();
-            process.StartInfo = startInfo;
-            process.Start();
-
-            MessageBox.Show("Started!");
+            using (var process = new Process())
+            {
+                process.StartInfo = startInfo;
+                process.Start();
+            }
         }
     }
 }
