@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.ComponentModel;
 using System.IO;
 using System.Runtime.CompilerServices;
@@ -62,7 +62,7 @@ namespace ZalraTix
 		/// Keys are upper-cased server names. Entries are added and updated but never removed, so
 		/// each distinct name is checked once per window.
 		/// </summary>
-		Dictionary<string, SqlServerCheckState> _sqlServerCheckMap = new Dictionary<string, SqlServerCheckState>();
+		ConcurrentDictionary<string, SqlServerCheckState> _sqlServerCheckMap = new ConcurrentDictionary<string, SqlServerCheckState>();
 
 		public MainWindowViewModel(Window view)
 		{
