@@ -292,7 +292,7 @@ namespace ZalraTix
 
 			// The process is started without waiting for it. Scheduling continues in the installed
 			// copy.
-			System.Diagnostics.Process.Start(processStartInfo);
+			System.Diagnostics.Process.Start(processStartInfo)?.Dispose();
 		}
 
 		private async Task AutoDetectInstallation()

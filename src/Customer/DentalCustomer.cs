@@ -183,8 +183,8 @@ namespace ZalraTix.Customer
             try
             {
                 using (var localKeyCurrent = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+                using (var subKeyCurrent = localKeyCurrent.OpenSubKey(@"SOFTWARE\ObbeBex\VELDALIADent", false))
                 {
-                    var subKeyCurrent = localKeyCurrent.OpenSubKey(@"SOFTWARE\ObbeBex\VELDALIADent", false);
                     var value = subKeyCurrent?.GetValue("Country");
                     if (value != null)
                     {

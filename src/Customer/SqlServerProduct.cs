@@ -430,11 +430,11 @@ namespace ZalraTix.Customer
 			{
 				using (var instanceKey =
 					RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64))
+				using (var instanceNamesKey = instanceKey
+						.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL", false))
 				{
 					// return List of SQL Server instances
-					var whatIsThere = instanceKey
-						.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL", false)
-						?.GetValueNames() ?? new[] {Environment.MachineName};
+					var whatIsThere = instanceNamesKey?.GetValueNames() ?? new[] {Environment.MachineName};
 					return whatIsThere.ToList();
 				}
 			}

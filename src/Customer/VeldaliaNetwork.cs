@@ -209,7 +209,7 @@ namespace ZalraTix.Customer
             }
 
             var lines = new List<string>();
-            var p = new Process
+            using (var p = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {
@@ -219,13 +219,16 @@ namespace ZalraTix.Customer
                     RedirectStandardOutput = true,
                     CreateNoWindow = true
                 }
-            };
-            p.Start();
-
-            // Reads until the stream ends, so this blocks until the process closes its output.
-            while (!p.StandardOutput.EndOfStream)
+            })
             {
-                lines.Add(p.StandardOutput.ReadLine());
+                p.Start();
+
+                // Reads until the stream ends, so this blocks until the process closes its output.
+                while (!p.StandardOutput.EndOfStream)
+                {
+                    lines.Add(p.StandardOutput.ReadLine());
+                }
+                p.WaitForExit();
             }
 
             _dosCommandOutputMap[key] = lines;
