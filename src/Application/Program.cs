@@ -53,8 +53,8 @@ namespace ZalraTix.Application
                     // seven days back; run on 2024/03/10 it stores "2024/03/03 00:00:00".
                     if (string.IsNullOrWhiteSpace(lastRunDateTime))
                     {
-                        var previousDay = DateTime.Now.AddDays(-7);
-                        lastRunDateTime = previousDay.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture);
+                        var sevenDaysBack = DateTime.Now.AddDays(-7);
+                        lastRunDateTime = sevenDaysBack.ToString("yyyy/MM/dd 00:00:00", CultureInfo.InvariantCulture);
                         settings.LastRunDateTime = lastRunDateTime;
                     }
 
@@ -95,11 +95,11 @@ namespace ZalraTix.Application
 
                 log.Info(ConfigurationVerificationComplete);
             }
-            catch (Exception each)
+            catch (Exception ex)
             {
                 // On failure a minimal event built from the log alone is sent instead of the full
                 // one.
-                log.Error(each);
+                log.Error(ex);
                 log.Info(ConfigurationVerificationCompletedWithErrors);
 
                 // Send telemetry (minimum info availability) for post-mortem analysis
