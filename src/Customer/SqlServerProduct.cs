@@ -142,18 +142,16 @@ namespace ZalraTix.Customer
 						exists = dbId > 0;
 					}
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 				}
 
-				var info = new SqlServerProduct
+				return new SqlServerProduct
 				{
 					SqlServerName = sqlServerName,
 					Exists = exists,
 					ClientId = exists ? await GetClientIdAsync(sqlServerName, "Veldalia") : ""
 				};
-
-				return info;
 			}
 		}
 
@@ -176,7 +174,7 @@ namespace ZalraTix.Customer
 					}
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 			}
 
@@ -283,14 +281,14 @@ namespace ZalraTix.Customer
 				}
 
 				// Is _Veldalia in the list
-				var either = databaseNames.FirstOrDefault(d => d.EndsWith("_Veldalia", StringComparison.OrdinalIgnoreCase));
-				if (!string.IsNullOrWhiteSpace(either))
+				var prefixedDatabaseName = databaseNames.FirstOrDefault(d => d.EndsWith("_Veldalia", StringComparison.OrdinalIgnoreCase));
+				if (!string.IsNullOrWhiteSpace(prefixedDatabaseName))
 				{
-					var indexOf = either.IndexOf("_Veldalia", StringComparison.OrdinalIgnoreCase);
+					var indexOf = prefixedDatabaseName.IndexOf("_Veldalia", StringComparison.OrdinalIgnoreCase);
 					// A name that is exactly "_Veldalia" has index 0 and gives no prefix.
 					if (indexOf > 0)
 					{
-						return either.Substring(0, indexOf);
+						return prefixedDatabaseName.Substring(0, indexOf);
 					}
 				}
 			}
@@ -311,7 +309,7 @@ namespace ZalraTix.Customer
 				{
 					await connection.OpenAsync();
 				}
-				catch (Exception ex)
+				catch (Exception)
 				{
 					return new SqlServerInfo
 					{
@@ -434,11 +432,11 @@ namespace ZalraTix.Customer
 						.OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL", false))
 				{
 					// return List of SQL Server instances
-					var whatIsThere = instanceNamesKey?.GetValueNames() ?? new[] {Environment.MachineName};
-					return whatIsThere.ToList();
+					var instanceNames = instanceNamesKey?.GetValueNames() ?? new[] {Environment.MachineName};
+					return instanceNames.ToList();
 				}
 			}
-			catch (Exception ex)
+			catch (Exception)
 			{
 			}
 
