@@ -39,16 +39,16 @@ namespace ZalraTix.DataAccessLayer
 						Error = exception
 					};
 				}
-				var mostRecentEditionInformation = GetSqlServerVersion(connection);
+				var version = GetSqlServerVersion(connection);
 				var databaseNames = GetDatabaseNames(connection);
 				// Only a version-query error is reported here; failures while listing databases
 				// just yield a shorter list.
-				var error = mostRecentEditionInformation.Error;
+				var error = version.Error;
 				return new SqlServerInfo
 				{
 					IsActive = true,
 					SqlServerName = _sqlServerName,
-					SqlServerVersion = mostRecentEditionInformation,
+					SqlServerVersion = version,
 					DatabaseNames = databaseNames,
 					Error = error
 				};

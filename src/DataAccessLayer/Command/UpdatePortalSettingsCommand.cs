@@ -20,11 +20,11 @@ namespace ZalraTix.DataAccessLayer.Command
 
 		internal override void Execute(PortalContext portalContext)
 		{
-			var context = portalContext.PortalSettings.FirstOrDefault(s => s.Id == _portalSetting.Id);
+			var storedSetting = portalContext.PortalSettings.FirstOrDefault(s => s.Id == _portalSetting.Id);
 			// When no row has that Id nothing is written and no error is raised.
-			if (context != null)
+			if (storedSetting != null)
 			{
-				context.ClientId = _portalSetting.ClientId;
+				storedSetting.ClientId = _portalSetting.ClientId;
 				portalContext.SaveChanges();
 			}
 		}

@@ -18,7 +18,7 @@ namespace ZalraTix.DataAccessLayer.Query
 		{
 			// The script must return a single string column; each value becomes
 			// FinancialTransactionDateTime unparsed.
-			var query = dbContext.Database.SqlQuery<string>(_script).Select(idate => new DentalFinancialTransaction() {FinancialTransactionDateTime = idate});
+			var query = dbContext.Database.SqlQuery<string>(_script).Select(transactionDateTime => new DentalFinancialTransaction() {FinancialTransactionDateTime = transactionDateTime});
 			return query.AsQueryable();
 		}
 
