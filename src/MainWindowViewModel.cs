@@ -14,8 +14,6 @@ using ZalraTix.FileAccessLayer;
 using ZalraTix.Install;
 using ZalraTix.Registry;
 using static ZalraTix.App;
-using static System.Diagnostics.Debug;
-using Debug = System.Diagnostics.Debug;
 
 namespace ZalraTix
 {
@@ -176,7 +174,7 @@ namespace ZalraTix
 			       _sqlServerCheckMap[sqlServerName] == SqlServerCheckState.Connected;
 		}
 
-		public static void ShowSucessDialog()
+		public static void ShowSuccessDialog()
 		{
 			MessageBox.Show(
 				SetupIsComplete,
@@ -212,7 +210,7 @@ namespace ZalraTix
 					else
 					{
 						ApplicationFolder = ApplicationFolder.Trim();
-						var fullPath = Path.GetFullPath(ApplicationFolder); // force exception if invalid path
+						Path.GetFullPath(ApplicationFolder); // force exception if invalid path
 					}
 
 					if (string.IsNullOrWhiteSpace(SqlServerName))
