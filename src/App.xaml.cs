@@ -34,8 +34,8 @@ namespace ZalraTix
 					case ApplicationMgr.RegistrationTask.Task.ShowHelp:
 						// The usage line is built from the running executable's name without its
 						// extension.
-						var appName = System.IO.Path.GetFileNameWithoutExtension(ApplicationFiles.AppPath) + " -S SQLServerName";
-						MessageBox.Show($"Usage (-S makes app run silently):{Environment.NewLine}{Environment.NewLine}{appName}",
+						var usage = System.IO.Path.GetFileNameWithoutExtension(ApplicationFiles.AppPath) + " -S SQLServerName";
+						MessageBox.Show($"Usage (-S makes app run silently):{Environment.NewLine}{Environment.NewLine}{usage}",
 							WindowTitle, MessageBoxButton.OK, MessageBoxImage.Information);
 						Shutdown();
 						break;
