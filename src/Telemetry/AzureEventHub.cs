@@ -34,9 +34,9 @@ namespace ZalraTix.Telemetry
             Send(telemetryEvent, "Registration");
         }
 
-        public void SendSchedulingStatus(ITelemetryEvent telemetry)
+        public void SendSchedulingStatus(ITelemetryEvent telemetryEvent)
         {
-            Send(telemetry, "SchedulingStatus");
+            Send(telemetryEvent, "SchedulingStatus");
         }
 
         /// <summary>

@@ -6,6 +6,6 @@ namespace ZalraTix.Telemetry.Interface
     public interface ITelemetry
     {
         void SendRegistration(ITelemetryEvent telemetryEvent);
-        void SendSchedulingStatus(ITelemetryEvent telemetry);
+        void SendSchedulingStatus(ITelemetryEvent telemetryEvent);
     }
 }
